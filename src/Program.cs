@@ -10,6 +10,8 @@ using System.Data.SqlClient;
 using System.Linq;
 using Application = System.Windows.Forms.Application;
 
+[assembly: XmlConfigurator]
+
 namespace FinalProcess
 {
     internal class Program
