@@ -37,10 +37,10 @@ namespace FinalProcess
                     RemoteAddress = args[1];
                     logger.Info("FinalProcess Final ID :" + args[0]);
 
-                    MarkupToPDF.MarkupToPDF md = new MarkupToPDF.MarkupToPDF();
-                    md.FinalMakeError += _markuptoPDF_FinalMakeError;
-                    md.StatusChanged += _markuptoPDF_StatusChange;
-                    md.EndFinal += _markuptoPDF_EndFinal;
+                    MarkupToPDF.MarkupToPDF markupToPDF = new MarkupToPDF.MarkupToPDF();
+                    markupToPDF.FinalMakeError += _markuptoPDF_FinalMakeError;
+                    markupToPDF.StatusChanged += _markuptoPDF_StatusChange;
+                    markupToPDF.EndFinal += _markuptoPDF_EndFinal;
 
                     using (KCOMEntities dbContext = new KCOMEntities(ConnectStringBuilder.KCOMConnectionString().ToString()))
                     {
@@ -54,7 +54,7 @@ namespace FinalProcess
                     }
                     if (finalPdf != null)
                     {
-                        md.MakeFinalPDF(finalPdf);
+                        markupToPDF.MakeFinalPDF(finalPdf);
                     }
                 }
             }
